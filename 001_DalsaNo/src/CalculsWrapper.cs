@@ -2,9 +2,12 @@
  * Wraps one natively allocated 8-byte CalculsDLL block. The constructor allocates it and passes it
  * to Module1.dq. SetNetwork passes it with a network value to Module1.ds. Dispose passes it to
  * Module1.dr and then frees it. The status-code lookup and the capacity limits are static, so they
- * need no instance.
+ * need no instance. IdentifyAndBuild and Resolve pin the callers' rows and pass them with the block
+ * to Module1's Identify, Build and Resolve.
  */
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace DalsaNo
@@ -64,6 +67,48 @@ namespace DalsaNo
 
         }
 
+        // ~~~~~~~~~~~~~~~~~~ SOLVER CALLS ~~~~~~~~~~~~~~~~
+
+        /// <summary>
+        /// Runs Identify, then Build only if Identify answered 0, and returns the first non-zero
+        /// code.
+        /// </summary>
+        public unsafe WrapperStatus IdentifyAndBuild(List<int[]> codesLinkers, List<double[]> parametersModules, int[] codesLinkersWithMeasuredVLTG)
+        {
+            int nbMeasured = Math.Min(codesLinkersWithMeasuredVLTG.Length, NB_CONNECTION_MAX);
+            using (PinnedRows linkers = new PinnedRows(codesLinkers, NB_CONNECTION_MAX))
+            using (PinnedRows modules = new PinnedRows(parametersModules, NB_MODULE_MAX))
+            {
+                fixed (IntPtr* l = linkers.Rows, m = modules.Rows)
+                fixed (int* ls = linkers.Sizes, ms = modules.Sizes, mv = codesLinkersWithMeasuredVLTG)
+                {
+                    int code = Module1.Identify(calculs, (int**)l, ls, linkers.Sizes.Length, (double**)m, ms, modules.Sizes.Length, mv, nbMeasured);
+                    if (code == 0)
+                        code = Module1.Build(calculs, (int**)l, ls, linkers.Sizes.Length, (double**)m, ms, modules.Sizes.Length, mv, nbMeasured);
+                    return new WrapperStatus(code);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The solver writes its results straight into the rows of parametersModules and
+        /// internalValues, which stay pinned for the call.
+        /// </summary>
+        public unsafe WrapperStatus Resolve(List<int[]> codesLinkers, List<double[]> parametersModules, List<float[]> internalValues, int[] codesLinkersWithMeasuredVLTG)
+        {
+            int nbMeasured = Math.Min(codesLinkersWithMeasuredVLTG.Length, NB_CONNECTION_MAX);
+            using (PinnedRows linkers = new PinnedRows(codesLinkers, NB_CONNECTION_MAX))
+            using (PinnedRows modules = new PinnedRows(parametersModules, NB_MODULE_MAX))
+            using (PinnedRows values = new PinnedRows(internalValues, NB_ACQ_VALUES))
+            {
+                fixed (IntPtr* l = linkers.Rows, m = modules.Rows, v = values.Rows)
+                fixed (int* ls = linkers.Sizes, ms = modules.Sizes, vs = values.Sizes, mv = codesLinkersWithMeasuredVLTG)
+                {
+                    return new WrapperStatus(Module1.Resolve(calculs, (int**)l, ls, linkers.Sizes.Length, (double**)m, ms, modules.Sizes.Length, (float**)v, vs, values.Sizes.Length, mv, nbMeasured));
+                }
+            }
+        }
+
         public static string GetErrorFromStatusCode(int statusCode)
         {
             // Any unlisted code, including 0, falls to "Unknown".
@@ -113,6 +158,40 @@ namespace DalsaNo
             NB_ACQ_VALUES = 13;
             NB_MODULE_MAX = 20;
             NB_CONNECTION_MAX = 100;
+        }
+
+        /// <summary>
+        /// Pins at most max rows of a list, with a table of their addresses and one of their
+        /// lengths, so that the native calls read and write the callers' arrays in place.
+        /// </summary>
+        private sealed class PinnedRows : IDisposable
+        {
+            public readonly IntPtr[] Rows;
+            public readonly int[] Sizes;
+            private readonly GCHandle[] handles;
+
+            public PinnedRows(IList rows, int max)
+            {
+                int count = Math.Min(rows.Count, max);
+                Rows = new IntPtr[count];
+                Sizes = new int[count];
+                handles = new GCHandle[count];
+                for (int i = 0; i < count; i++)
+                {
+                    Array row = (Array)rows[i];
+                    handles[i] = GCHandle.Alloc(row, GCHandleType.Pinned);
+                    Rows[i] = handles[i].AddrOfPinnedObject();
+                    Sizes[i] = row.Length;
+                }
+            }
+
+            public void Dispose()
+            {
+                foreach (GCHandle handle in handles)
+                {
+                    handle.Free();
+                }
+            }
         }
     }
 }

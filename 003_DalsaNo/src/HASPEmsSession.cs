@@ -9,7 +9,7 @@ namespace DalsaNo
     /// Session variant gated by a hardware key. Authentication is a session flag set by Login once
     /// the key check succeeds.
     /// </summary>
-    class HASPEmsSession : EmsSession
+    public class HASPEmsSession : EmsSession
     {
         private static string hardLockWrapper = "hardLockWrapper";
 
