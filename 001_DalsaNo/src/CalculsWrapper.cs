@@ -2,8 +2,9 @@
  * Wraps one natively allocated 8-byte CalculsDLL block. The constructor allocates it and passes it
  * to Module1.dq. SetNetwork passes it with a network value to Module1.ds. Dispose passes it to
  * Module1.dr and then frees it. The status-code lookup and the capacity limits are static, so they
- * need no instance. IdentifyAndBuild and Resolve pin the callers' rows and pass them with the block
- * to Module1's Identify, Build and Resolve.
+ * need no instance.
+ * IdentifyAndBuild and Resolve pin the callers' rows and pass them with the block to Module1's
+ * Identify, Build and Resolve.
  */
 using System;
 using System.Collections;
