@@ -64,7 +64,8 @@ public class SessionTests
 
     private static string TodaysLog()
     {
-        return File.ReadAllText(Global.ServerPath + "log\\GALTARELWeb-" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+        string path = Global.ServerPath + "log\\GALTARELWeb-" + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
+        return File.Exists(path) ? File.ReadAllText(path) : "";
     }
 
     private static List<int[]> Linkers(int module)
@@ -81,11 +82,12 @@ public class SessionTests
     public void SignInWithoutKeyFailsAndLogsTheKeyStatus()
     {
         StartSession();
+        int logged = TodaysLog().Length;
         object[] result = (object[])Default.Login();
 
         Assert.Equal(false, result[0]);
         Assert.Equal(GaltaRelEmsWebServerRes.HardLockNotFound, result[1]);
-        Assert.Contains(": (HASP) ", TodaysLog());
+        Assert.Contains(": (HASP) ", TodaysLog().Substring(logged));
         Assert.Equal("{\"isTrial\":false,\"isExpired\":false,\"daysToExpiration\":0}", Default.GetLicenseInfo());
     }
 
@@ -120,9 +122,10 @@ public class SessionTests
 
         Thread.Sleep(120);
         Request();
+        int logged = TodaysLog().Length;
         object[] error = (object[])keyed.DoCalculs(Linkers(4), Modules(), new int[] { 0 }, true);
         Assert.Equal("error in identify and build: Array out of bounds in \"Identify\"", error[2]);
-        Assert.Contains("Exception in equations : Array out of bounds in \"Identify\"", TodaysLog());
+        Assert.Contains("Exception in equations : Array out of bounds in \"Identify\"", TodaysLog().Substring(logged));
 
         Thread.Sleep(120);
         Request();
