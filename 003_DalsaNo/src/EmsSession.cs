@@ -491,11 +491,11 @@ namespace DalsaNo
 
         // ~~~~~~~~~~~~~~~~~~ CALCULS EXCEPTION MANAGEMENT ~~~~~~~~~~~~~~~~
 
-        private object logMutex = new object();
+        private static object logMutex = new object();
 
         /// <summary>
-        /// The lock is per instance, so it serializes writes only through the same EmsSession
-        /// object. One file is written per day, named by local date, e.g. GALTARELWeb-2020-03-07.log.
+        /// The lock is shared by all EmsSession objects, so it serializes every write to the log.
+        /// One file is written per day, named by local date, e.g. GALTARELWeb-2020-03-07.log.
         /// </summary>
         public void WriteLog(string message)
         {
@@ -511,10 +511,11 @@ namespace DalsaNo
                 string minutes = (current.Minute < 10) ? "0" + current.Minute : "" + current.Minute;
                 string seconds = (current.Second < 10) ? "0" + current.Second : "" + current.Second;
 
-                // Append mode. The writer is not disposed if WriteLine throws.
-                StreamWriter stream = new StreamWriter(Global.ServerPath + "log\\GALTARELWeb-" + current.Year + "-" + month + "-" + day + ".log", true);
-                stream.WriteLine(current.Year + "-" + month + "-" + day + " " + hours + ":" + minutes + ":" + seconds + " " + message);
-                stream.Close();
+                // Append mode.
+                using (StreamWriter stream = new StreamWriter(Global.ServerPath + "log\\GALTARELWeb-" + current.Year + "-" + month + "-" + day + ".log", true))
+                {
+                    stream.WriteLine(current.Year + "-" + month + "-" + day + " " + hours + ":" + minutes + ":" + seconds + " " + message);
+                }
             }
         }
 
