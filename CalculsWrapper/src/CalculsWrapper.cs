@@ -1,10 +1,11 @@
 /*
  * Wraps one natively allocated 8-byte CalculsDLL block. The constructor allocates it and passes it
- * to Module1.dq. SetNetwork passes it with a network value to Module1.ds. Dispose passes it to
- * Module1.dr and then frees it. The status-code lookup and the capacity limits are static, so they
- * need no instance.
- * IdentifyAndBuild and Resolve pin the callers' rows and pass them with the block to Module1's
- * Identify, Build and Resolve.
+ * to CalculsNativeMethods.CalculsDLLConstruct. SetNetwork passes it with a network value to
+ * CalculsNativeMethods.CalculsDLLSetNetwork. Dispose passes it to
+ * CalculsNativeMethods.CalculsDLLDestruct and then frees it. The status-code lookup and the
+ * capacity limits are static, so they need no instance.
+ * IdentifyAndBuild and Resolve pin the callers' rows and pass them with the block to
+ * CalculsNativeMethods' Identify, Build and Resolve.
  */
 using System;
 using System.Collections;
@@ -27,22 +28,23 @@ namespace DalsaNo
 
         public unsafe CalculsWrapper()
         {
-            CalculsDLL* allocated = (CalculsDLL*)Module1.@new(8u);
-            // Becomes true only if Module1.dq returns without throwing, so the finally block frees
-            // the raw block just in that case and the exception still propagates.
+            CalculsDLL* allocated = (CalculsDLL*)CalculsNativeMethods.@new(8u);
+            // Becomes true only if CalculsNativeMethods.CalculsDLLConstruct returns without
+            // throwing, so the finally block frees the raw block just in that case and the
+            // exception still propagates.
             bool constructed = false;
             CalculsDLL* created;
             try
             {
-                // If allocation gave null, dq is skipped and the field stays null.
-                created = allocated != null ? Module1.dq(allocated) : null;
+                // If allocation gave null, CalculsDLLConstruct is skipped and the field stays null.
+                created = allocated != null ? CalculsNativeMethods.CalculsDLLConstruct(allocated) : null;
                 constructed = true;
             }
             finally
             {
                 if (!constructed)
                 {
-                    Module1.delete(allocated, 8u);
+                    CalculsNativeMethods.delete(allocated, 8u);
                 }
             }
             calculs = created;
@@ -53,8 +55,8 @@ namespace DalsaNo
             var calculs = this.calculs;
             if (calculs != null)
             {
-                Module1.dr(calculs);
-                Module1.delete(calculs, 8u);
+                CalculsNativeMethods.CalculsDLLDestruct(calculs);
+                CalculsNativeMethods.delete(calculs, 8u);
                 // Clearing the field makes a repeated Dispose a no-op, so the block is never freed
                 // twice.
                 this.calculs = null;
@@ -64,7 +66,7 @@ namespace DalsaNo
         public unsafe void SetNetwork(int network)
         {
             // The int is cast unchecked, so values outside the enum pass through unchanged.
-            Module1.ds(calculs, (EmsCalc.NETWORK)network);
+            CalculsNativeMethods.CalculsDLLSetNetwork(calculs, (EmsCalc.NETWORK)network);
 
         }
 
@@ -83,9 +85,9 @@ namespace DalsaNo
                 fixed (IntPtr* l = linkers.Rows, m = modules.Rows)
                 fixed (int* ls = linkers.Sizes, ms = modules.Sizes, mv = codesLinkersWithMeasuredVLTG)
                 {
-                    int code = Module1.Identify(calculs, (int**)l, ls, linkers.Sizes.Length, (double**)m, ms, modules.Sizes.Length, mv, nbMeasured);
+                    int code = CalculsNativeMethods.Identify(calculs, (int**)l, ls, linkers.Sizes.Length, (double**)m, ms, modules.Sizes.Length, mv, nbMeasured);
                     if (code == 0)
-                        code = Module1.Build(calculs, (int**)l, ls, linkers.Sizes.Length, (double**)m, ms, modules.Sizes.Length, mv, nbMeasured);
+                        code = CalculsNativeMethods.Build(calculs, (int**)l, ls, linkers.Sizes.Length, (double**)m, ms, modules.Sizes.Length, mv, nbMeasured);
                     return new WrapperStatus(code);
                 }
             }
@@ -105,7 +107,7 @@ namespace DalsaNo
                 fixed (IntPtr* l = linkers.Rows, m = modules.Rows, v = values.Rows)
                 fixed (int* ls = linkers.Sizes, ms = modules.Sizes, vs = values.Sizes, mv = codesLinkersWithMeasuredVLTG)
                 {
-                    return new WrapperStatus(Module1.Resolve(calculs, (int**)l, ls, linkers.Sizes.Length, (double**)m, ms, modules.Sizes.Length, (float**)v, vs, values.Sizes.Length, mv, nbMeasured));
+                    return new WrapperStatus(CalculsNativeMethods.Resolve(calculs, (int**)l, ls, linkers.Sizes.Length, (double**)m, ms, modules.Sizes.Length, (float**)v, vs, values.Sizes.Length, mv, nbMeasured));
                 }
             }
         }

@@ -1,9 +1,10 @@
 /*
  * Stand-in for the native solver that CalculsWrapper drives; the real one is a native library that
  * can't be had here, and its equations are not rebuilt. It allocates and frees the 8-byte block,
- * keeps the network that ds is given, and offers the Identify, Build and Resolve entry points. Each
- * answers its out-of-bounds code when a linker names a module index past the modules it was given,
- * and otherwise 0; it writes nothing back into the rows, since it computes nothing.
+ * keeps the network that CalculsDLLSetNetwork is given, and offers the Identify, Build and Resolve
+ * entry points. Each answers its out-of-bounds code when a linker names a module index past the
+ * modules it was given, and otherwise 0; it writes nothing back into the rows, since it computes
+ * nothing.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -22,7 +23,7 @@ namespace DalsaNo
         public EmsCalc.NETWORK network;
     }
 
-    public static unsafe class Module1
+    public static unsafe class CalculsNativeMethods
     {
         public static void* @new(uint size)
         {
@@ -34,17 +35,17 @@ namespace DalsaNo
             Marshal.FreeHGlobal((IntPtr)block);
         }
 
-        public static CalculsDLL* dq(CalculsDLL* calculs)
+        public static CalculsDLL* CalculsDLLConstruct(CalculsDLL* calculs)
         {
             *calculs = default(CalculsDLL);
             return calculs;
         }
 
-        public static void dr(CalculsDLL* calculs)
+        public static void CalculsDLLDestruct(CalculsDLL* calculs)
         {
         }
 
-        public static void ds(CalculsDLL* calculs, EmsCalc.NETWORK network)
+        public static void CalculsDLLSetNetwork(CalculsDLL* calculs, EmsCalc.NETWORK network)
         {
             calculs->network = network;
         }
