@@ -1,8 +1,9 @@
 /*
  * Owns one native HardLockSystem block. The constructor allocates 1272 bytes and runs the native
- * constructor, and ans destructs and frees the block when Dispose is called. check and logout pass
- * the pointer to native calls, while the trial and expiry queries read fields straight from the
- * block at fixed byte offsets. Every member needs a live block, so calls must come before Dispose.
+ * constructor, and ReleaseHardLock destructs and frees the block when Dispose is called. check and
+ * logout pass the pointer to native calls, while the trial and expiry queries read fields straight
+ * from the block at fixed byte offsets. Every member needs a live block, so calls must come before
+ * Dispose.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -51,7 +52,7 @@ namespace DalsaNo
             return NativeMethods.HASPcheck(hardLock);
         }
 
-        private unsafe void ans()
+        private unsafe void ReleaseHardLock()
         {
             HardLockSystem* sysPtr = hardLock;
             if (sysPtr != null)
@@ -63,11 +64,11 @@ namespace DalsaNo
             }
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
-                this.ans();
+                this.ReleaseHardLock();
             }
         }
 
