@@ -52,14 +52,13 @@ namespace DalsaNo
 
         private unsafe void ReleaseCalculs()
         {
-            var calculs = this.calculs;
             if (calculs != null)
             {
                 CalculsNativeMethods.CalculsDLLDestruct(calculs);
                 CalculsNativeMethods.delete(calculs, 8u);
                 // Clearing the field makes a repeated Dispose a no-op, so the block is never freed
                 // twice.
-                this.calculs = null;
+                calculs = null;
             }
         }
 

@@ -411,7 +411,7 @@ namespace DalsaNo
             }
 
             System.Web.Script.Serialization.JavaScriptSerializer jsonParser = new System.Web.Script.Serialization.JavaScriptSerializer();
-            CalculsWrapper calculsWrapper = (CalculsWrapper)GetValidCalculsWrapper();
+            CalculsWrapper calculsWrapper = GetValidCalculsWrapper();
             List<float[]> internalValues = new List<float[]>();
 
             string jsonCodesLinkers = "", jsonCodesLinkersWMV = "";

@@ -40,7 +40,7 @@ namespace DalsaNo
                 // allocation is then freed and the exception propagates.
                 if (!constructed)
                 {
-                    NativeMethods.delete((void*)allocated, 1272u);
+                    NativeMethods.delete(allocated, 1272u);
                 }
             }
             hardLock = created;
@@ -54,11 +54,10 @@ namespace DalsaNo
 
         private unsafe void ReleaseHardLock()
         {
-            HardLockSystem* sysPtr = hardLock;
-            if (sysPtr != null)
+            if (hardLock != null)
             {
-                NativeMethods.HardLockSystemDestruct(sysPtr);
-                NativeMethods.delete((void*)sysPtr, 1272u);
+                NativeMethods.HardLockSystemDestruct(hardLock);
+                NativeMethods.delete(hardLock, 1272u);
                 // Nulling the field makes a second Dispose a no-op.
                 hardLock = null;
             }
@@ -102,14 +101,13 @@ namespace DalsaNo
 
         public unsafe string getStatusMessageFromCode(int code)
         {
-            HardLockSystem* sysPtr = hardLock;
             // A nonzero int at offset 280 selects the HASP message text; zero selects Hardlock.
-            bool isHasp = *(int*)((byte*)sysPtr + 280) != 0;
+            bool isHasp = *(int*)((byte*)hardLock + 280) != 0;
             if (isHasp)
             {
-                return "(HASP) " + new string(NativeMethods.GetHaspStatusMessage(sysPtr, code));
+                return "(HASP) " + new string(NativeMethods.GetHaspStatusMessage(hardLock, code));
             }
-            return "(Hardlock) " + new string(NativeMethods.GetHardlockStatusMessage(sysPtr, code));
+            return "(Hardlock) " + new string(NativeMethods.GetHardlockStatusMessage(hardLock, code));
         }
     }
 }
