@@ -240,27 +240,27 @@ namespace DalsaNo
                 xmlDoc.XmlResolver = null;
                 xmlDoc.Load(saxDataStream);
 
-                XmlNode node = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/modules");
-                XmlNode node2 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/linkers");
-                XmlNode node3 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/dataTableSettings");
-                XmlNode node4 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/harmonicSettings");
-                XmlNode node5 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/meteringSettings");
-                XmlNode node6 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/meteringLayout");
-                XmlNode node7 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/phasorSettings");
-                XmlNode node8 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/scopeSettings");
-                XmlNode node9 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/multimetersSettings");
-                XmlNode node10 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/openedInstruments");
+                XmlNode modulesNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/modules");
+                XmlNode linkersNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/linkers");
+                XmlNode dataTableSettingsNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/dataTableSettings");
+                XmlNode harmonicSettingsNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/harmonicSettings");
+                XmlNode meteringSettingsNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/meteringSettings");
+                XmlNode meteringLayoutNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/meteringLayout");
+                XmlNode phasorSettingsNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/phasorSettings");
+                XmlNode scopeSettingsNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/scopeSettings");
+                XmlNode multimetersSettingsNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/multimetersSettings");
+                XmlNode openedInstrumentsNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/openedInstruments");
 
-                strTmp += "{\"modules\":" + ((node != null) ? node.InnerText : "{}") + ",";
-                strTmp += "\"linkers\":" + ((node2 != null) ? node2.InnerText : "{}") + ",";
-                strTmp += "\"dataTableSettings\":" + ((node3 != null) ? node3.InnerText : "[]") + ",";
-                strTmp += "\"harmonicSettings\":" + ((node4 != null) ? node4.InnerText : "{}") + ",";
-                strTmp += "\"meteringSettings\":" + ((node5 != null) ? node5.InnerText : "[]") + ",";
-                strTmp += "\"meteringLayout\":" + ((node6 != null) ? node6.InnerText : "{}") + ",";
-                strTmp += "\"phasorSettings\":" + ((node7 != null) ? node7.InnerText : "{}") + ",";
-                strTmp += "\"scopeSettings\":" + ((node8 != null) ? node8.InnerText : "{}") + ",";
-                strTmp += "\"multimetersSettings\":" + ((node9 != null) ? node9.InnerText : "{}") + ",";
-                strTmp += "\"openedInstruments\":" + ((node10 != null) ? node10.InnerText : "{}");
+                strTmp += "{\"modules\":" + ((modulesNode != null) ? modulesNode.InnerText : "{}") + ",";
+                strTmp += "\"linkers\":" + ((linkersNode != null) ? linkersNode.InnerText : "{}") + ",";
+                strTmp += "\"dataTableSettings\":" + ((dataTableSettingsNode != null) ? dataTableSettingsNode.InnerText : "[]") + ",";
+                strTmp += "\"harmonicSettings\":" + ((harmonicSettingsNode != null) ? harmonicSettingsNode.InnerText : "{}") + ",";
+                strTmp += "\"meteringSettings\":" + ((meteringSettingsNode != null) ? meteringSettingsNode.InnerText : "[]") + ",";
+                strTmp += "\"meteringLayout\":" + ((meteringLayoutNode != null) ? meteringLayoutNode.InnerText : "{}") + ",";
+                strTmp += "\"phasorSettings\":" + ((phasorSettingsNode != null) ? phasorSettingsNode.InnerText : "{}") + ",";
+                strTmp += "\"scopeSettings\":" + ((scopeSettingsNode != null) ? scopeSettingsNode.InnerText : "{}") + ",";
+                strTmp += "\"multimetersSettings\":" + ((multimetersSettingsNode != null) ? multimetersSettingsNode.InnerText : "{}") + ",";
+                strTmp += "\"openedInstruments\":" + ((openedInstrumentsNode != null) ? openedInstrumentsNode.InnerText : "{}");
                 strTmp += "}";
 
             }
@@ -307,27 +307,27 @@ namespace DalsaNo
 
                 xmlDoc.Load(filename);
 
-                XmlNode node = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/modules");
-                XmlNode node2 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/linkers");
-                XmlNode node3 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/dataTableSettings");
-                XmlNode node4 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/harmonicSettings");
-                XmlNode node5 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/meteringSettings");
-                XmlNode node6 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/meteringLayout");
-                XmlNode node7 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/phasorSettings");
-                XmlNode node8 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/scopeSettings");
-                XmlNode node9 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/multimetersSettings");
-                XmlNode node10 = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/openedInstruments");
+                XmlNode modulesNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/modules");
+                XmlNode linkersNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/linkers");
+                XmlNode dataTableSettingsNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/dataTableSettings");
+                XmlNode harmonicSettingsNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/harmonicSettings");
+                XmlNode meteringSettingsNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/meteringSettings");
+                XmlNode meteringLayoutNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/meteringLayout");
+                XmlNode phasorSettingsNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/phasorSettings");
+                XmlNode scopeSettingsNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/scopeSettings");
+                XmlNode multimetersSettingsNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/multimetersSettings");
+                XmlNode openedInstrumentsNode = xmlDoc.DocumentElement.SelectSingleNode("/GALTARELWeb/openedInstruments");
 
-                strTmp += "{\"modules\":" + ((node != null) ? node.InnerText : "{}") + ",";
-                strTmp += "\"linkers\":" + ((node2 != null) ? node2.InnerText : "{}") + ",";
-                strTmp += "\"dataTableSettings\":" + ((node3 != null) ? node3.InnerText : "[]") + ",";
-                strTmp += "\"harmonicSettings\":" + ((node4 != null) ? node4.InnerText : "{}") + ",";
-                strTmp += "\"meteringSettings\":" + ((node5 != null) ? node5.InnerText : "[]") + ",";
-                strTmp += "\"meteringLayout\":" + ((node6 != null) ? node6.InnerText : "{}") + ",";
-                strTmp += "\"phasorSettings\":" + ((node7 != null) ? node7.InnerText : "{}") + ",";
-                strTmp += "\"scopeSettings\":" + ((node8 != null) ? node8.InnerText : "{}") + ",";
-                strTmp += "\"multimetersSettings\":" + ((node9 != null) ? node9.InnerText : "{}") + ",";
-                strTmp += "\"openedInstruments\":" + ((node10 != null) ? node10.InnerText : "{}");
+                strTmp += "{\"modules\":" + ((modulesNode != null) ? modulesNode.InnerText : "{}") + ",";
+                strTmp += "\"linkers\":" + ((linkersNode != null) ? linkersNode.InnerText : "{}") + ",";
+                strTmp += "\"dataTableSettings\":" + ((dataTableSettingsNode != null) ? dataTableSettingsNode.InnerText : "[]") + ",";
+                strTmp += "\"harmonicSettings\":" + ((harmonicSettingsNode != null) ? harmonicSettingsNode.InnerText : "{}") + ",";
+                strTmp += "\"meteringSettings\":" + ((meteringSettingsNode != null) ? meteringSettingsNode.InnerText : "[]") + ",";
+                strTmp += "\"meteringLayout\":" + ((meteringLayoutNode != null) ? meteringLayoutNode.InnerText : "{}") + ",";
+                strTmp += "\"phasorSettings\":" + ((phasorSettingsNode != null) ? phasorSettingsNode.InnerText : "{}") + ",";
+                strTmp += "\"scopeSettings\":" + ((scopeSettingsNode != null) ? scopeSettingsNode.InnerText : "{}") + ",";
+                strTmp += "\"multimetersSettings\":" + ((multimetersSettingsNode != null) ? multimetersSettingsNode.InnerText : "{}") + ",";
+                strTmp += "\"openedInstruments\":" + ((openedInstrumentsNode != null) ? openedInstrumentsNode.InnerText : "{}");
                 strTmp += "}";
 
             }
